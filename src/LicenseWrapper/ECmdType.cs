@@ -1,0 +1,10 @@
+namespace LicenseWrapper
+{
+	public enum ECmdType
+	{
+		RequestSeat,
+		AllSeatInfo,
+		CmdSendLicense = RequestSeat,
+		CmdGetServerInfo = AllSeatInfo
+	}
+}

@@ -1,0 +1,10 @@
+namespace LicenseWrapper
+{
+	public enum ERequestResult
+	{
+		Ok,
+		NoLicenseOfType,
+		LicenseExpired,
+		NoSeatAvailable
+	}
+}
