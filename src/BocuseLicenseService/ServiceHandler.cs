@@ -49,7 +49,7 @@ namespace BocuseLicenseService
 
 		public void StartService()
 		{
-			_webServiceEndpoint = LiveWebServiceEndpoint;
+			_webServiceEndpoint = Environment.GetEnvironmentVariable("UPGRADE_WEB_SERVICE") ?? LiveWebServiceEndpoint;
 			_serverListener.Start(IpPortFile);
             _log.Info("Start service");
 		}

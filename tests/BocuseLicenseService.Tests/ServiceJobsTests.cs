@@ -7,6 +7,7 @@ using System.Threading;
 using LicenseWrapper;
 using log4net.Appender;
 using Newtonsoft.Json.Linq;
+using UpgradeWebServiceStandIn;
 using Utilities;
 using Xunit;
 
@@ -20,6 +21,7 @@ namespace BocuseLicenseService.Tests
             var ipPortFile = Path.GetTempFileName();
             File.WriteAllText(ipPortFile, "18091\n");
             ServiceHandler.Instance.IpPortFile = ipPortFile;
+            Environment.SetEnvironmentVariable("UPGRADE_WEB_SERVICE", "http://localhost:18092/BocuseLicenseService.svc");
             ServiceHandler.Instance.StartService();
         }
 
@@ -112,6 +114,25 @@ namespace BocuseLicenseService.Tests
 
             Assert.Equal("License server returned status code: InternalServerError", Send(HttpMethod.Post, "/licenses/license/client1/notanumber/"));
             Assert.Contains(log.GetEvents(), e => e.RenderedMessage.Contains("<br><br>System.FormatException"));
+        }
+
+        [Fact]
+        public void CheckForUpgradeFindsNoPackageWhenTheWebServiceRefuses()
+        {
+            using (new UpgradeWebService("http://localhost:18092/"))
+            {
+                Assert.Equal("invalidpack", Send(HttpMethod.Get, "/licenses/checkupgrade"));
+            }
+            Assert.Equal("nochange", Send(HttpMethod.Get, "/licenses/checkupgrade"));
+        }
+
+        [Fact]
+        public void ApplyAutoUpgradeFailsWhenTheWebServiceSendsNoPackage()
+        {
+            using (new UpgradeWebService("http://localhost:18092/"))
+            {
+                Assert.Equal("License server returned status code: InternalServerError", Send(HttpMethod.Get, "/licenses/applyautoupg"));
+            }
         }
 
         private static Dongle NewDongle(string serialNumber)
