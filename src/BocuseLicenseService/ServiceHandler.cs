@@ -248,7 +248,7 @@ namespace BocuseLicenseService
 
 		public string Upgrade(string upgradePackageStr)
 		{
-	        upgradePackageStr = upgradePackageStr.Replace(' ', '+');
+	        upgradePackageStr = upgradePackageStr?.Replace(' ', '+') ?? "";
 			var result = "";
 			_log.InfoFormat("Upgradepackage length: {0}",upgradePackageStr.Length);
 			try

@@ -130,7 +130,7 @@ namespace BocuseLicenseService.Tests
         {
             using (new UpgradeWebService("http://localhost:18092/"))
             {
-                Assert.Equal("License server returned status code: InternalServerError", Send(HttpMethod.Get, "/licenses/applyautoupg"));
+                Assert.Equal("", Send(HttpMethod.Get, "/licenses/applyautoupg"));
             }
         }
 
