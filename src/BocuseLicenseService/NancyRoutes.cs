@@ -22,7 +22,7 @@ namespace BocuseLicenseService
                 byte licenseType = parameters.licenseTypeID;
                 string uid = parameters.uid;
 
-                string retVal = ServiceHandler.Instance.ProcessMessage(ECmdType.CmdSendLicense, uid, licenseType);
+                string retVal = ServiceHandler.Instance.ProcessMessage(ECmdType.RequestSeat, uid, licenseType);
                 return "<LicenseInfo>" + _aesEncryption.EncryptString(retVal) + "</LicenseInfo>";
             };
 
@@ -56,11 +56,11 @@ namespace BocuseLicenseService
                 {
                     return ServiceHandler.Instance.GetDongleSerialNumber();
                 }
-                return ServiceHandler.Instance.ProcessMessage(ECmdType.CmdGetServerInfo, "",0xFF);
+                return ServiceHandler.Instance.ProcessMessage(ECmdType.AllSeatInfo, "",0xFF);
             };
             Get["/licenses"] = parameters =>
             {
-                return ServiceHandler.Instance.ProcessMessage(ECmdType.CmdGetServerInfo, "", 0xFF);
+                return ServiceHandler.Instance.ProcessMessage(ECmdType.AllSeatInfo, "", 0xFF);
             };
         }
     }

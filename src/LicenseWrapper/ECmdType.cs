@@ -3,8 +3,6 @@ namespace LicenseWrapper
 	public enum ECmdType
 	{
 		RequestSeat,
-		AllSeatInfo,
-		CmdSendLicense = RequestSeat,
-		CmdGetServerInfo = AllSeatInfo
+		AllSeatInfo
 	}
 }
