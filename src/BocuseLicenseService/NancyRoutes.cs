@@ -56,11 +56,11 @@ namespace BocuseLicenseService
                 {
                     return ServiceHandler.Instance.GetDongleSerialNumber();
                 }
-                return ServiceHandler.Instance.ProcessMessage(ECmdType.AllSeatInfo, "",0xFF);
+                return ServiceHandler.Instance.ProcessMessage(ECmdType.AllSeatInfo, "", byte.MaxValue);
             };
             Get["/licenses"] = parameters =>
             {
-                return ServiceHandler.Instance.ProcessMessage(ECmdType.AllSeatInfo, "", 0xFF);
+                return ServiceHandler.Instance.ProcessMessage(ECmdType.AllSeatInfo, "", byte.MaxValue);
             };
         }
     }

@@ -59,7 +59,7 @@ namespace BocuseLicenseService
 			_serverListener.Stop();
 		}
 
-		public string ProcessMessage(ECmdType cmdType, string uid = "", byte licenseTypeNum = 255)
+		public string ProcessMessage(ECmdType cmdType, string uid = "", byte licenseTypeNum = byte.MaxValue)
 		{
 			LicensePool.CleanUpTimedOutSeats();
 
