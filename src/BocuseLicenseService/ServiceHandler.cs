@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using System.Globalization;
 using System.Reflection;
 using System.Text;
 
@@ -16,8 +15,6 @@ using Newtonsoft.Json;
 using NucleosLicenseService.UpgradeWebServiceReference;
 
 using Utilities;
-
-using Action = System.Action;
 
 namespace BocuseLicenseService
 {
@@ -234,13 +231,12 @@ namespace BocuseLicenseService
 				throw new ApplicationException("uid cannot be empty");
 			}
 
-			byte appId = licenseTypeNum;
-			var requestResult = LicensePool.RequestLicense(uid, appId);
+			var requestResult = LicensePool.RequestLicense(uid, licenseTypeNum);
 			if (requestResult == ERequestResult.Ok)
 			{
 				if (LicenseClaimed != null)
 				{
-					LicenseClaimed((int)licenseTypeNum, LicensePool.NumAvailableLicensesForType(appId));
+					LicenseClaimed(licenseTypeNum, LicensePool.NumAvailableLicensesForType(licenseTypeNum));
 				}
 			}
 			return requestResult;
@@ -265,7 +261,7 @@ namespace BocuseLicenseService
 
 		public string GetDongleSerialNumber()
 		{
-			return LicensePool.SerialNumber.ToString(CultureInfo.InvariantCulture);
+			return LicensePool.SerialNumber;
 		}
 
 		public string CheckForUpgrade()
@@ -315,8 +311,7 @@ namespace BocuseLicenseService
 			{
 				var licenseInfo = service.GetLicense(GetDongleSerialNumber());
 				_log.Info("updating with package from web service");
-				var ret = Upgrade(licenseInfo.EncryptedPackage);
-				return ret;
+				return Upgrade(licenseInfo.EncryptedPackage);
 			}
 		}
 	}
