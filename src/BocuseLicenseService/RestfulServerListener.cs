@@ -13,14 +13,14 @@ namespace BocuseLicenseService
 
         private int Port { get { return 8091; }}
 
-        public void Start(string IpPortFile)
+        public void Start(string ipPortFile)
         {
             var hostConfiguration = new HostConfiguration()
                                      {
                                          UrlReservations = new UrlReservations() { CreateAutomatically = true },
                                      };
             StaticConfiguration.DisableErrorTraces = false;
-            var uri = new Uri(string.Format("http://localhost:{0}", GetIpPort(IpPortFile)));
+            var uri = new Uri(string.Format("http://localhost:{0}", GetIpPort(ipPortFile)));
             _host = new NancyHost(hostConfiguration, uri);
             _host.Start();
         }

@@ -14,7 +14,7 @@ namespace BocuseLicenseService
 
         public bool HandlesStatusCode(HttpStatusCode statusCode, NancyContext context)
         {
-            return (int)statusCode == (int)Nancy.HttpStatusCode.InternalServerError;
+            return statusCode == HttpStatusCode.InternalServerError;
         }
 
         public void Handle(HttpStatusCode statusCode, NancyContext context)
@@ -24,8 +24,8 @@ namespace BocuseLicenseService
             context.Response = errMsg;
             errMsg += "<br><br>";
             errMsg += context.Items["ERROR_TRACE"].ToString();
-            var _log = log4net.LogManager.GetLogger(typeof(NancyRoutes));
-            _log.Error(errMsg);
+            var log = log4net.LogManager.GetLogger(typeof(NancyRoutes));
+            log.Error(errMsg);
         }
     }
 }
